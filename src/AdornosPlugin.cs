@@ -1,6 +1,6 @@
 /*
  * Holds geometry helpers nested in the plugin and the base behaviour shared by the decorative
- * items. Recta, Escalador, Arco and Toro turn 2D profile values into 3D points by interpolation,
+ * items. Recta, Escalador, Arco and Toroide turn 2D profile values into 3D points by interpolation,
  * scaling, and circle and ellipsoid formulas. AdornoItem sends clicks to a sword rack or stand
  * when one is involved, and switches its body to speculative continuous collision once. The first
  * time a treasure is held, AdornoItem registers it for saving, marks it to be unfrozen on its next
@@ -15,6 +15,8 @@ namespace AdornosMod
     {
         private sealed partial class Recta
         {
+            internal Vector2 p1, p2;
+
             internal float XEnY(float y)
             {
                 // Linear interpolation along the line through p1 and p2. The y fraction (y -
@@ -50,7 +52,7 @@ namespace AdornosMod
             }
         }
 
-        private sealed class Toro
+        private sealed class Toroide
         {
             public float zp;
 

@@ -20,12 +20,6 @@ namespace AdornosMod
     public partial class Plugin : BaseUnityPlugin
     {
         /// <summary>
-        /// Instance lists, unlike the static tables below. The readonly modifier fixes only the
-        /// list reference, so entries can still be added and removed.
-        /// </summary>
-        private readonly List<Adorno> adornos;
-        private readonly List<Piedra> piedras;
-        /// <summary>
         /// Each key joins an item name and a setting name with '|', e.g. "Katana|Tienda giro". The
         /// setting part matches keys of inglesClaves such as "Tienda sitio" or "Colgar posicion".
         /// Values are typed as object and hold either a string island name or a Vector3, so a

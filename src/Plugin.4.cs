@@ -17,7 +17,6 @@ using UnityEngine;
 
 namespace AdornosMod
 {
-    [BepInPlugin("com.selvavel.adornosmod", "Sailor's Keepsakes", "1.2.0")]
     public partial class Plugin : BaseUnityPlugin
     {
         // Escudo: tabla plana con borde (de madera o de metal con remaches), umbo opcional y manilla detras
