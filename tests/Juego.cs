@@ -27,8 +27,9 @@ public sealed class Juego : IDisposable
     public PrefabsDirectory directorio;
     public Plugin plugin;
 
-    // carpeta: the settings folder of an earlier start, to start the game again with its settings.
-    public Juego(string carpeta = null)
+    // carpeta: the settings folder of an earlier start, to start the game again with its settings;
+    // jugador: false leaves the camera, pointer and prompt to the caller.
+    public Juego(string carpeta = null, bool jugador = true)
     {
         this.carpeta = carpeta ?? Path.Combine(Path.GetTempPath(), "adornos-" + Guid.NewGuid().ToString("N"));
         Engine.Reset();
@@ -42,6 +43,7 @@ public sealed class Juego : IDisposable
         Console.SetOut(salida);
         activos = new GameObject("game assets");
         activos.SetActive(false);
+        if (!jugador) return;
         camara = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         puntero = new GameObject("pointer").AddComponent<GoPointer>();
         mirada = new GameObject("look UI").AddComponent<LookUI>();
@@ -49,7 +51,9 @@ public sealed class Juego : IDisposable
 
     public string Log { get { return salida.ToString(); } }
 
-    public string Archivo { get { return Path.Combine(carpeta, "com.selvavel.adornosmod.cfg"); } }
+    public string Archivo { get { return ArchivoEn(carpeta); } }
+
+    static string ArchivoEn(string carpeta) { return Path.Combine(carpeta, "com.selvavel.adornosmod.cfg"); }
 
     // Settings written by hand before the start, as "Section", "Key", "value".
     public void Ajustes(params string[] tripletas)
@@ -131,12 +135,37 @@ public sealed class Juego : IDisposable
     // A copy of one of the directory's items in the world, as the game makes it; Start runs in a frame.
     public T Nuevo<T>(int indice, Vector3 sitio, bool vendido = true) where T : ShipItem
     {
-        GameObject g = UnityEngine.Object.Instantiate(EnDirectorio(indice), sitio, Quaternion.identity);
-        g.name = EnDirectorio(indice).name;
+        return EnMundo<T>(EnDirectorio(indice), sitio, vendido);
+    }
+
+    public T EnMundo<T>(GameObject prefab, Vector3 sitio, bool vendido = true) where T : ShipItem
+    {
+        GameObject g = UnityEngine.Object.Instantiate(prefab, sitio, Quaternion.identity);
+        g.name = prefab.name;
         T item = g.GetComponent<T>();
         item.sold = vendido;
         Engine.Frame(0.02f);
         return item;
+    }
+
+    // Changes one value in the settings file, as a player editing it between starts.
+    public static void Editar(string carpeta, string seccion, string clave, string valor)
+    {
+        string texto = File.ReadAllText(ArchivoEn(carpeta));
+        int desde = texto.IndexOf("[" + seccion + "]");
+        int linea = texto.IndexOf("\n" + clave + " = ", desde);
+        int fin = texto.IndexOf('\n', linea + 1);
+        File.WriteAllText(ArchivoEn(carpeta), texto.Substring(0, linea + 1) + clave + " = " + valor + texto.Substring(fin));
+    }
+
+    public static void Cerca(Vector3 esperado, Vector3 real, float margen = 0.002f)
+    {
+        Assert.True(Vector3.Distance(esperado, real) < margen, "expected " + esperado.ToString("F4") + ", got " + real.ToString("F4"));
+    }
+
+    public static void Cerca(Quaternion esperado, Quaternion real)
+    {
+        Assert.True(Quaternion.Angle(esperado, real) < 0.2f, "rotations differ by " + Quaternion.Angle(esperado, real) + " degrees");
     }
 
     public static T[] Vivos<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType<T>(); }
