@@ -49,8 +49,9 @@ public class ShipItem : PickupableItem
 
     public Rigidbody GetItemRigidbody() { return itemRigidbodyC != null ? itemRigidbodyC.GetComponent<Rigidbody>() : null; }
 
-    // An item in the world moves with its own rigidbody object, which gets a box like the item's.
-    protected virtual void Start()
+    // An item in the world moves with its own rigidbody object, made as soon as the item wakes, with a
+    // box like the item's.
+    protected virtual void Awake()
     {
         var cuerpo = new GameObject(name + " rigidbody");
         cuerpo.transform.position = transform.position;
@@ -62,8 +63,9 @@ public class ShipItem : PickupableItem
         itemRigidbodyC = cuerpo.AddComponent<ItemRigidbody>();
         itemRigidbodyC.item = this;
         itemRigidbodyC.UpdateMass();
-        OnLoad();
     }
+
+    protected virtual void Start() { OnLoad(); }
 
     protected virtual void LateUpdate()
     {
