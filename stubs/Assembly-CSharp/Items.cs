@@ -89,6 +89,9 @@ public class ItemRigidbody : MonoBehaviour
     bool attached;
 
     public void UpdateMass() { GetComponent<Rigidbody>().mass = item.mass; }
+
+    // The game fixes an item in place (nailed, or hung from a hook) and frees it again.
+    public void SetAttached(bool value) { attached = value; }
 }
 
 public class GoPointer : MonoBehaviour

@@ -105,16 +105,6 @@ public class WanderingStormLightning : MonoBehaviour
     AudioSource audio1;
 
     void Awake() { audio1 = GetComponent<AudioSource>(); }
-
-    // A strike lights the sky for a moment.
-    void Update()
-    {
-        Light luz = GetComponent<Light>();
-        if (luz == null || !luz.enabled) return;
-        lightTimer += Time.deltaTime;
-        luz.intensity = Mathf.Lerp(lightIntensity, 0f, lightTimer / 0.5f);
-        if (lightTimer >= 0.5f) luz.enabled = false;
-    }
 }
 
 public static class Wind
