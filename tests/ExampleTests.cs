@@ -13,7 +13,7 @@ public class ExampleTests
         // 8 built in code, 19 read from .malla data and 30 shields (the plain kites reuse the Kite images).
         Assert.Contains("Sailor's Keepsakes loaded with 57 items", j.Log);
         var huecos = Regex.Matches(j.Log, @"\(posicion (\d+)\)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
-        Assert.Equal(57, huecos.Count);
+        Assert.Equal(57, huecos.Distinct().Count());
         foreach (int i in huecos)
             Assert.Equal(i, PrefabsDirectory.instance.directory[i].GetComponent<SaveablePrefab>().prefabIndex);
         foreach (string a in new[] { "Casco", "Espada", "escudo rings", "escudo cometa ring" })

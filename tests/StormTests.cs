@@ -24,6 +24,7 @@ public class StormTests
     public void Holding_up_the_bought_Mjolnir_calls_the_nearest_storm_upwind_with_lightning_and_thunder_then_rests()
     {
         using var j = new Juego();
+        j.Ajustes("Mjolnir", "Hammer fixing", "floor");
         j.Arrancar();
         Vector3 yo = new Vector3(100f, 5f, 0f);
         j.camara.transform.position = yo;
@@ -35,6 +36,7 @@ public class StormTests
         void Soltar() { Engine.Frame(0.1f); }
 
         // The press that bought it raises nothing.
+        Assert.True(martillo.big);
         Levantar(2f);
         Assert.Equal(1.5f, martillo.holdDistance);
         Soltar();
@@ -43,6 +45,7 @@ public class StormTests
         Levantar(1.5f);
         Assert.InRange(martillo.holdDistance, 0.75f, 1f);
         Assert.InRange(martillo.holdHeight, 0.3f, 0.55f);
+        Assert.False(martillo.big);
         Assert.Contains("Mjolnir: no hay tormentas en el mundo", j.Log);
         Soltar();
 
@@ -75,5 +78,6 @@ public class StormTests
         j.puntero.DropItem();
         Engine.Frame(0.1f);
         Assert.Equal(1.5f, martillo.holdDistance);
+        Assert.True(martillo.big);
     }
 }

@@ -100,8 +100,11 @@ public class WanderingStormLightning : MonoBehaviour
 {
     public AudioClip[] closeThunders;
     public AudioClip[] farThunders;
+    // The strike's brightness and the time since it, which the plug-in reads and resets itself.
+#pragma warning disable CS0414, CS0169
     [SerializeField] float lightIntensity = 4f;
     float lightTimer;
+#pragma warning restore CS0414, CS0169
     AudioSource audio1;
 
     void Awake() { audio1 = GetComponent<AudioSource>(); }

@@ -297,7 +297,6 @@ namespace UnityEngine
             return new Vector3(q.x / ls.x, q.y / ls.y, q.z / ls.z);
         }
 
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void SetParent(Transform p) { SetParent(p, true); }
@@ -623,7 +622,7 @@ namespace UnityEngine
             for (Type t = de.GetType(); t != typeof(Component); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     object v;
                     if (Copiable(f.FieldType, f.GetValue(de), mapa, out v)) f.SetValue(a, v);

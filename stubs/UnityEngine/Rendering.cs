@@ -38,7 +38,6 @@ namespace UnityEngine
         public Vector3[] vertices { get { return (Vector3[])v.Clone(); } set { v = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public Vector3[] normals { get { return (Vector3[])n.Clone(); } set { n = (Vector3[])value.Clone(); } }
         public Vector2[] uv { get { return (Vector2[])uv0.Clone(); } set { uv0 = (Vector2[])value.Clone(); } }
-        public int vertexCount { get { return v.Length; } }
 
         public int subMeshCount
         {
@@ -161,7 +160,6 @@ namespace UnityEngine
 
         public bool HasProperty(string name) { return propiedades.ContainsKey(name); }
         public void SetFloat(string name, float value) { propiedades[name] = value; }
-        public float GetFloat(string name) { object o; return propiedades.TryGetValue(name, out o) && o is float f ? f : 0f; }
         public void SetInt(string name, int value) { propiedades[name] = (float)value; }
         public void SetColor(string name, Color value) { propiedades[name] = value; }
         public Color GetColor(string name) { object o; return propiedades.TryGetValue(name, out o) && o is Color c ? c : Color.white; }
@@ -169,7 +167,6 @@ namespace UnityEngine
         public Texture GetTexture(string name) { object o; propiedades.TryGetValue(name, out o); return o as Texture; }
         public void EnableKeyword(string keyword) { claves.Add(keyword); }
         public void DisableKeyword(string keyword) { claves.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return claves.Contains(keyword); }
     }
 
     public enum TextureFormat { RGBA32 = 4 }
