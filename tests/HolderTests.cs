@@ -25,7 +25,9 @@ public class HolderTests
         SoporteItem soporte = j.Nuevo<SoporteItem>(23535, new Vector3(0f, 0f, 5f));
         AdornoItem katana = j.Nuevo<AdornoItem>(23534, new Vector3(3f, 0f, 0f));
         Assert.False(Clic(j, j.Nuevo<AdornoItem>(23538, new Vector3(6f, 0f, 0f)), soporte));
+        katana.GetItemRigidbody().velocity = new Vector3(0f, -3f, 0f);
         Assert.True(Clic(j, katana, soporte));
+        Assert.Equal(Vector3.zero, katana.GetItemRigidbody().velocity);
         Transform apoyo = soporte.itemRigidbodyC.transform;
         Juego.Cerca(apoyo.TransformPoint(SoporteItem.poseKatana), katana.transform.position);
 

@@ -21,7 +21,7 @@ public class SettingsTests
     }
 
     [Fact]
-    public void Values_edited_in_the_file_are_kept_kept_to_their_list_or_forced_back_when_locked()
+    public void Values_edited_in_the_file_are_kept_held_to_their_list_or_forced_back_when_locked()
     {
         string carpeta;
         using (var j = new Juego())

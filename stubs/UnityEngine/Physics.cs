@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (not Unity's code): colliders with world bounds, rigidbodies that keep
-// their values, and rays tested against the bounds of enabled colliders. No physics is simulated.
+// their values, and rays tested against the bounds of enabled colliders, nearest hit first. No physics is
+// simulated.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,7 +86,7 @@ namespace UnityEngine
             int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
             RaycastHit[] todos = RaycastAll(origin, direction, maxDistance, layerMask, queryTriggerInteraction);
-            hitInfo = todos.OrderBy(h => h.distance).FirstOrDefault();
+            hitInfo = todos.FirstOrDefault();
             return todos.Length > 0;
         }
 
@@ -105,7 +106,7 @@ namespace UnityEngine
                     aciertos.Add(h);
                 }
             }
-            return aciertos.ToArray();
+            return aciertos.OrderBy(h => h.distance).ToArray();
         }
 
         // Slab test against a box; as in the engine, a ray that starts inside the box does not hit it.
