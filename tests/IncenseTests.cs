@@ -42,6 +42,20 @@ public class IncenseTests
     }
 
     [Fact]
+    public void A_light_key_chosen_in_the_settings_file_replaces_the_default()
+    {
+        using var j = new Juego();
+        j.Ajustes("Incense burner", "Light key", "L");
+        j.Arrancar();
+        IncensoItem quemador = j.Nuevo<IncensoItem>(23533, new Vector3(0f, 1f, 0f));
+        Mirar(j, quemador);
+        j.Pulsar(KeyCode.R);
+        Assert.False(quemador.Encendido);
+        j.Pulsar(KeyCode.L);
+        Assert.True(quemador.Encendido);
+    }
+
+    [Fact]
     public void The_alternate_use_lights_it_once_a_frame_not_in_hand_and_it_burns_out()
     {
         using var j = new Juego();
