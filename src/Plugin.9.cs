@@ -300,7 +300,7 @@ namespace AdornosMod
             // branch, so the taper to 0.0005 at the tip has no step.
             float empunadura = 0.88f;   // donde la hoja empieza a afilarse hacia la punta
             List<Vector3[]> hojaA = new List<Vector3[]>();
-            for (int i = 0; i <= maxEscudos; i++)
+            for (int i = 0; i <= 20; i++)
             {
                 float t = i / 20f;
                 float y = -0.760f * t;
