@@ -624,9 +624,9 @@ namespace AdornosMod
                     continue;
                 }
                 GameObject isla = GameObject.Find(p.raiz.Value);
-                // If the island root is not found, only the reference is dropped, so the stone is
-                // created again once the island is back.
-                if (isla == null || cam == null) { p.obj = null; continue; }
+                // If the island root or the camera is missing, the stone is removed, so it is
+                // created again, once, when both are back.
+                if (isla == null || cam == null) { if (p.obj != null) Destroy(p.obj); p.obj = null; continue; }
                 if (p.obj == null)
                 {
                     // A stone is created only within 600 m of the camera. Once made, it stays

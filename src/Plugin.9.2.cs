@@ -558,7 +558,7 @@ namespace AdornosMod
                     continue;
                 }
                 GameObject isla = GameObject.Find(p.raiz.Value);
-                if (isla == null || cam == null) { p.obj = null; continue; }
+                if (isla == null || cam == null) { if (p.obj != null) Destroy(p.obj); p.obj = null; continue; }
                 if (p.obj == null)
                 {
                     // A stone is created only within 600 m of the camera. Once created, it stays
