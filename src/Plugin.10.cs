@@ -109,7 +109,7 @@ namespace AdornosMod
             // Unscaled time keeps the countdown running even when the game's time scale is zero.
             relojTienda -= Time.unscaledDeltaTime;
             if (relojTienda > 0f) return;
-            // ActualizarColgados can raise relojTienda to 30 or 10 seconds. That delays this whole
+            // ActualizarColgados can raise relojTienda to 10 seconds. That delays this whole
             // cycle, including the tables and the shops.
             relojTienda = 0.5f;
             // las mesas vuelven a su parcela, en su sitio y orientadas
@@ -205,16 +205,17 @@ namespace AdornosMod
         {
             try
             {
-                // The AttachableItem type is looked up once and cached. While it is missing, the
-                // shop cycle pauses 30 seconds before looking again.
+                // The AttachableItem type is looked up once and cached. While it is missing, it is
+                // looked for again every 30 seconds, and the shop cycle goes on.
                 if (tipoColgable == null)
                 {
+                    if (Time.time < relojColgable) return;
                     foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
                     {
                         tipoColgable = asm.GetType("HooksHangMore.AttachableItem");
                         if (tipoColgable != null) break;
                     }
-                    if (tipoColgable == null) { relojTienda = 30f; return; }   // sin HooksHangMore, no hay nada que hacer
+                    if (tipoColgable == null) { relojColgable = Time.time + 30f; return; }   // sin HooksHangMore, no hay nada que hacer
                 }
                 foreach (Adorno a in adornos)
                 {

@@ -50,6 +50,7 @@ namespace AdornosMod
         public const int desplazamiento = 3000;
 
         private float relojTienda; private Type tipoColgable;
+        private float relojColgable;
 
         private ConfigEntry<KeyCode> teclaIncienso;
 

@@ -76,7 +76,7 @@ namespace AdornosMod
             relojTienda -= Time.unscaledDeltaTime;
             if (relojTienda > 0f) return;
             // The timer is reset before ActualizarColgados runs because that call may push it to
-            // 30 s or 10 s, and that longer wait must not be overwritten.
+            // 10 s, and that longer wait must not be overwritten.
             relojTienda = 0.5f;
             ActualizarColgados();
             ActualizarPesos();
@@ -160,14 +160,15 @@ namespace AdornosMod
             {
                 if (tipoColgable == null)
                 {
+                    if (Time.time < relojColgable) return;
                     foreach (Assembly cargado in AppDomain.CurrentDomain.GetAssemblies())
                     {
                         tipoColgable = cargado.GetType("HooksHangMore.AttachableItem");
                         if (tipoColgable != null) break;
                     }
-                    // Without HooksHangMore the whole stall pass, weights included, waits 30 s
-                    // before looking for it again.
-                    if (tipoColgable == null) { relojTienda = 30f; return; }
+                    // Without HooksHangMore it is looked for again only after 30 s; the stall pass
+                    // and the weights go on every half second.
+                    if (tipoColgable == null) { relojColgable = Time.time + 30f; return; }
                 }
                 foreach (Adorno a in adornos)
                 {

@@ -63,6 +63,7 @@ namespace AdornosMod
 
         public const int desplazamiento = 3000;
         float relojTienda;
+        float relojColgable;
 
         Type tipoColgable;
         ConfigEntry<KeyCode> teclaIncienso;

@@ -68,8 +68,8 @@ public class ShopTests
         j.Ajuste<Vector3>("Zweihander", "Shop position").Value = nuevo;
         j.Ajuste<float>("Zweihander", "Weight").Value = 9f;
 
-        // Without HooksHangMore the shop cycle looks again every 30 s.
-        j.Segundos(31f);
+        // The shop cycle runs every half second, without HooksHangMore too.
+        j.Segundos(1f);
         Assert.Equal(new Vector3(-163.32f, 2.24f, 40.44f), mesa.localPosition);
         Vector3 sitio = fuerte.transform.TransformPoint(nuevo) + Vector3.up * 0.12f;
         Juego.Cerca(sitio, fuerte.transform.Find("adorno spawner Zweihander").position);
