@@ -118,6 +118,13 @@ namespace AdornosMod
             soportes.Remove(this);
         }
 
+        // A stand that is destroyed lets go of its item, so the item is not left pinned.
+        protected override void OnDestroy()
+        {
+            Fijar(puesto, false);
+            base.OnDestroy();
+        }
+
         public bool Admite(ShipItem s)
         {
             Vector3 pos;
@@ -511,6 +518,13 @@ namespace AdornosMod
             }
         }
 
+        // A bracket or post that is destroyed lets go of its lamp.
+        protected override void OnDestroy()
+        {
+            Sujetar(lampara, false);
+            base.OnDestroy();
+        }
+
         public override bool OnItemClick(PickupableItem heldItem)
         {
             ShipItem item = heldItem as ShipItem;
@@ -745,6 +759,16 @@ namespace AdornosMod
         void OnDisable()
         {
             todos.Remove(this);
+        }
+
+        // A rack that is destroyed lets go of its swords.
+        protected override void OnDestroy()
+        {
+            foreach (ShipItem s in puestas)
+            {
+                Sujetar(s, false);
+            }
+            base.OnDestroy();
         }
 
         /// <summary>

@@ -26,6 +26,7 @@ namespace AdornosMod
 
         private void OnEnable() { if (!todos.Contains(this)) todos.Add(this); }
         private void OnDisable() { todos.Remove(this); }
+        protected override void OnDestroy() { foreach (var s in puestas) Sujetar(s, false); base.OnDestroy(); }
 
         public static EspaderoItem De(ShipItem espada)
         {

@@ -55,6 +55,8 @@ namespace AdornosMod
 
         private void OnEnable() { if (!soportes.Contains(this)) soportes.Add(this); }
         private void OnDisable() { soportes.Remove(this); }
+        // un soporte que se destruye suelta lo que tenía
+        protected override void OnDestroy() { Fijar(puesto, false); base.OnDestroy(); }
 
         public bool Admite(ShipItem s)
         {

@@ -53,6 +53,8 @@ namespace AdornosMod
             }
         }
 
+        protected override void OnDestroy() { Sujetar(lampara, false); base.OnDestroy(); }
+
         public override bool OnItemClick(PickupableItem heldItem)
         {
             ShipItem s = heldItem as ShipItem;
