@@ -722,18 +722,18 @@ namespace AdornosMod
             if (n == "katana" || n == "sheathed katana" || n == "ornate katana")
             {
                 giro = Quaternion.identity;
-                pos = new Vector3(-0.12f, top + 0.008f, -0.067f);
+                pos = new Vector3(-0.12f, top + 0.008f, Plugin.EspFondo);
                 return;
             }
             if (n == "scimitar")
             {
                 giro = Quaternion.Euler(0f, 0f, 90f);
-                pos = new Vector3(-0.30f, top + 0.032f, -0.067f);
+                pos = new Vector3(-0.30f, top + 0.032f, Plugin.EspFondo);
                 return;
             }
             giro = Quaternion.Euler(0f, 0f, 90f);
             float x = n == "zweihander" ? -0.33f : -0.30f;
-            pos = new Vector3(x, top + 0.008f + 0.028f, -0.067f);
+            pos = new Vector3(x, top + 0.008f + 0.028f, Plugin.EspFondo);
         }
 
         /// <summary>

@@ -169,10 +169,9 @@ namespace AdornosMod
                 // the builder always sees the clamped scale.
                 escalaIncensario = Mathf.Clamp(this.B("Incensario", "Tamano", 1.6f,
                     "Incense burner scale (1 = 14 cm tall, real size; 1.6 = game scale). Needs a game restart").Value, 0.5f, 4f);
-                // The third default color uses the constant YH as its red component.
                 CrearObjeto("Incensario", "incense burner", indiceIncensario, HacerIncensario(),
                     new[] {"Color bronce", "Color huecos", "Color patina"},
-                    new[] {new Color(0.55f, 0.37f, 0.17f), new Color(0.10f, 0.08f, 0.05f), new Color(YH, 0.46f, 0.36f)}, 220, 2f, new Vector3(-410.4f, 3.29f, 285.45f),
+                    new[] {new Color(0.55f, 0.37f, 0.17f), new Color(0.10f, 0.08f, 0.05f), new Color(0.30f, 0.46f, 0.36f)}, 220, 2f, new Vector3(-410.4f, 3.29f, 285.45f),
                     Vector3.zero, Vector3.zero, Vector3.zero,
                     "floor", raizTienda);
                 // This assigns the local declared above the try, not a field.
@@ -221,11 +220,10 @@ namespace AdornosMod
                         Texturizar(katana.prefab.GetComponent<MeshRenderer>().sharedMaterials[0], kv[1]);
                 }
 
-                // The stand's mesh comes from HacerSoporteKatana rather than a file. Its adornment
-                // default color takes the constant YARRIBA as its green.
+                // The stand's mesh comes from HacerSoporteKatana rather than a file.
                 CrearObjeto("Soporte katana", "katana stand", 23535, HacerSoporteKatana(),
                     new[] {"Color madera", "Color adornos"},
-                    new[] {new Color(0.42f, 0.09f, 0.07f), new Color(0.8f, YARRIBA, 0.26f)}, 150, 3f, new Vector3(-409.6f, 3.29f, 284.6f),
+                    new[] {new Color(0.42f, 0.09f, 0.07f), new Color(0.8f, 0.62f, 0.26f)}, 150, 3f, new Vector3(-409.6f, 3.29f, 284.6f),
                     Vector3.zero, Vector3.zero, Vector3.zero,
                     "floor", raizTienda);
                 var soporte = adornos.Find(z => z.nombre == "Soporte katana");
@@ -252,10 +250,8 @@ namespace AdornosMod
                 if (zw != null && zw.prefab != null)
                     Texturizar(zw.prefab.GetComponent<MeshRenderer>().sharedMaterials[0], "zweihander");
 
-                // The scimitar uses the shared constant EscalaColgante instead of a literal for
-                // the float argument.
                 CrearObjeto("Cimitarra", "scimitar", 23537, LeerMalla("cimitarra.malla"),
-                    new[] {"Tinte espada"}, new[] {Color.white}, 500, EscalaColgante, new Vector3(-412.2f, 3.32f, 285.45f),
+                    new[] {"Tinte espada"}, new[] {Color.white}, 500, 1.4f, new Vector3(-412.2f, 3.32f, 285.45f),
                     new Vector3(90f, 0f, 0f), new Vector3(0f, 0.1f, -0.13f), Vector3.zero,
                     "wall", raizTienda);
                 var cim = adornos.Find(z => z.nombre == "Cimitarra");
@@ -297,7 +293,7 @@ namespace AdornosMod
                 // shares the katana stand's default color.
                 CrearObjeto("Soporte casco", "helmet stand", 23540, HacerSoporteCasco(),
                     new[] {"Color madera", "Color marca delante"},
-                    new[] {new Color(0.22f, 0.13f, 0.08f), new Color(0.8f, YARRIBA, 0.26f)}, 120, 2f, new Vector3(-410.4f, 3.29f, 285.45f),
+                    new[] {new Color(0.22f, 0.13f, 0.08f), new Color(0.8f, 0.62f, 0.26f)}, 120, 2f, new Vector3(-410.4f, 3.29f, 285.45f),
                     Vector3.zero, Vector3.zero, Vector3.zero,
                     "floor", raizTienda);
                 var soporteC = adornos.Find(z => z.nombre == "Soporte casco");
@@ -347,19 +343,17 @@ namespace AdornosMod
             {
                 CrearObjeto("Figura caballero", "knight figurine", 23547, LeerMalla("caballero.malla"),
                     new[] {"Tinte figura", "Color madera", "Color placa"},
-                    new[] {Color.white, new Color(0.22f, 0.13f, 0.08f), new Color(MesaAncho, 0.65f, YH)}, 1500, 4f, new Vector3(-408f, 3.29f, 285.45f),
+                    new[] {Color.white, new Color(0.22f, 0.13f, 0.08f), new Color(0.85f, 0.65f, 0.30f)}, 1500, 4f, new Vector3(-408f, 3.29f, 285.45f),
                     Vector3.zero, Vector3.zero, Vector3.zero,
                     "floor", raizTienda);
                 var fig = adornos.Find(z => z.nombre == "Figura caballero");
                 if (fig != null && fig.prefab != null)
                 {
                     var mats = fig.prefab.GetComponent<MeshRenderer>().sharedMaterials;
-                    // Only slot 0 gets a texture. The wood in slot 1 is metallized with 0 as the
-                    // first value, and the plate in slot 2 uses the constant MesaAncho as its
-                    // first value.
+                    // Only slot 0 gets a texture.
                     Texturizar(mats[0], "caballero");
                     Metalizar(mats[1], 0f, 0.35f);
-                    Metalizar(mats[2], MesaAncho, 0.6f);
+                    Metalizar(mats[2], 0.85f, 0.6f);
                 }
                 // The lantern passes "no" as its placement word, like the hanging incense burner
                 // below.
@@ -466,7 +460,7 @@ namespace AdornosMod
                     // apart: x of -406.8 and -405.9.
                     CrearObjeto(postes[i][0], postes[i][1], 23550 + i, LeerMalla(postes[i][2]),
                         new[] {"Tinte madera", "Color hierro", "Color bronce"},
-                        new[] {Color.white, new Color(0.16f, 0.16f, 0.17f), new Color(YARRIBA, 0.43f, 0.2f)},
+                        new[] {Color.white, new Color(0.16f, 0.16f, 0.17f), new Color(0.62f, 0.43f, 0.2f)},
                         i == 0 ? 150 : 110, i == 0 ? 14f : 8f,
                         new Vector3(-406.8f + i * 0.9f, 3.29f, 284.6f), Vector3.zero, Vector3.zero, Vector3.zero,
                         "floor", raizTienda);

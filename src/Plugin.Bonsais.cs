@@ -565,7 +565,7 @@ namespace AdornosMod
         private static void AnillaX(Constructor k, Vector3 c, float R, float r, int sub)
         {
             int ini = k.v.Count;
-            ToroDePie(k, Vector3.zero, R, r, sub, maxEscudos, 6);
+            ToroDePie(k, Vector3.zero, R, r, sub, 20, 6);
             for (int i = ini; i < k.v.Count; i++) // (x,y,z) → (z,y,−x): mira hacia +X
                 k.v[i] = c + new Vector3(k.v[i].z, k.v[i].y, -k.v[i].x);
         }

@@ -354,7 +354,7 @@ namespace AdornosMod
             // only built when the shape is active.
             if (redondosTodos3.Value)
                 CargarFormaEscudo(redondos, carpetaR, 20440, "escudo ",
-                    HacerMallaEscudo(Contorno("redondo"), redondosAncho.Value / 2f, true, EscalaColgante, 0f, 0.2f,false),
+                    HacerMallaEscudo(Contorno("redondo"), redondosAncho.Value / 2f, true, 1.4f, 0f, 0.2f,false),
                     comunR);
 
             string[] formas = {"cometa", "cometa sin umbo", "caballero"};
@@ -442,7 +442,7 @@ namespace AdornosMod
                 bool abajo = z == 0;
                 if (activo.Value)
                     CargarFormaEscudo(t, carpetaForma, baseImage[z], "escudo " + formas[z] + " ",
-                        HacerMallaEscudo(Contorno(t.forma), ancho.Value / 2f, abajo, KFZ,
+                        HacerMallaEscudo(Contorno(t.forma), ancho.Value / 2f, abajo, 1.1f,
                         0.45f, 0.13f, t.forma == "caballero"), comun);
             }
         }
@@ -603,7 +603,7 @@ namespace AdornosMod
                     float u = i / 24f;
                     // As u goes from 0 toward 1, y falls from centro toward -1 and x shrinks
                     // toward 0. The tip at u = 1 is not reached here; the right-side loop adds it.
-                    puntos.Add(new Vector2(-radioX * Mathf.Pow(1f - Mathf.Pow(u, EscalaColgante), 0.5f), centro - u * (centro + 1f)));
+                    puntos.Add(new Vector2(-radioX * Mathf.Pow(1f - Mathf.Pow(u, 1.4f), 0.5f), centro - u * (centro + 1f)));
                 }
                 // Lado derecho, desde la punta.
                 for (int i = 0; i < 24; i++)
@@ -611,12 +611,12 @@ namespace AdornosMod
                     // Starting at u = 1 adds the tip (0, -1) first and only once, then the side
                     // climbs back to just below the arc's right end.
                     float u = 1f - i / 24f;
-                    puntos.Add(new Vector2(radioX * Mathf.Pow(1f - Mathf.Pow(u, EscalaColgante), 0.5f), centro - u * (centro + 1f)));
+                    puntos.Add(new Vector2(radioX * Mathf.Pow(1f - Mathf.Pow(u, 1.4f), 0.5f), centro - u * (centro + 1f)));
                 }
             }
             else if (forma == "caballero")
             {
-                float mitad = MesaAncho;
+                float mitad = 0.85f;
                 float arriba = 0.985f;
                 // Each arc centre sits mitad across and mitad*sqrt(3) above the tip, which puts it
                 // 2*mitad away, equal to the radius, so both arcs meet exactly at (0, -1).
@@ -659,7 +659,7 @@ namespace AdornosMod
         }
 
         // El contorno metido hacia dentro una distancia d; en las esquinas cerradas el
-        // desplazamiento se limita con YH para que no se dispare.
+        // desplazamiento se limita con 0.3 para que no se dispare.
         private static List<Vector2> Encoger(List<Vector2> contorno, float d)
         {
             int n = contorno.Count;
@@ -679,8 +679,8 @@ namespace AdornosMod
                 // Dividing d by the cosine between the bisector and an edge normal moves both
                 // neighbouring edges exactly d inward. A straight run gives cosine 1 and a move of
                 // d; a square corner gives about 0.707 and a move of about 1.41*d. At sharp
-                // corners the cosine nears 0, so the divisor is never below YH.
-                resultado.Add(punto - bisectriz * (d / Mathf.Max(YH, Vector2.Dot(bisectriz, normalSiguiente))));
+                // corners the cosine nears 0, so the divisor is never below 0.3.
+                resultado.Add(punto - bisectriz * (d / Mathf.Max(0.3f, Vector2.Dot(bisectriz, normalSiguiente))));
             }
             return resultado;
         }

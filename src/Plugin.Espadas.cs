@@ -130,7 +130,7 @@ namespace AdornosMod
             const float empTop = 0.017f;
             // The grip is two equal halves. cy = 0 covers y 0.017 to 0.207 and cy = 1 covers 0.207
             // to 0.397. Each half swells from radius 0.0165 to 0.0205 at its middle and is scaled
-            // in Z by MesaAncho.
+            // in Z by 0.85.
             for (int cy = 0; cy < 2; cy++)
             {
                 var anillosEmp = new List<List<Vector3>>();
@@ -143,7 +143,7 @@ namespace AdornosMod
                     for (int i = 0; i < 14; i++)
                     {
                         float a = 2f * Mathf.PI * i / 14f;
-                        ring.Add(new Vector3(rad * Mathf.Cos(a), y, rad * MesaAncho * Mathf.Sin(a)));
+                        ring.Add(new Vector3(rad * Mathf.Cos(a), y, rad * 0.85f * Mathf.Sin(a)));
                     }
                     anillosEmp.Add(ring);
                 }
@@ -166,8 +166,8 @@ namespace AdornosMod
         {
             var c = new Constructor();
             HojaCurva(c, 0.74f,
-                t => t < EspAlto ? 0.026f + 0.050f * Mathf.Pow(t / EspAlto, 1.6f)
-                                 : 0.076f * Mathf.Sqrt(Mathf.Max(0f, 1f - Mathf.Pow((t - EspAlto) / 0.22f, 1.8f))),
+                t => t < 0.78f ? 0.026f + 0.050f * Mathf.Pow(t / 0.78f, 1.6f)
+                               : 0.076f * Mathf.Sqrt(Mathf.Max(0f, 1f - Mathf.Pow((t - 0.78f) / 0.22f, 1.8f))),
                 t => 0.0042f * (1f - 0.35f * t),
                 0.15f, 0, 70);
             // This must stay right after HojaCurva. At this point the Constructor holds only the
@@ -189,13 +189,13 @@ namespace AdornosMod
             Caja(c, new Vector3(0.008f, -0.020f, 0f), new Vector3(0.022f, 0.035f, 0.012f), 1);
 
             var p = new[] { new Vector3(0.008f, 0.013f, 0f), new Vector3(0.011f, 0.050f, 0f),
-                new Vector3(0.016f, 0.090f, 0f), new Vector3(0.026f, YRZ, 0f) };
+                new Vector3(0.016f, 0.090f, 0f), new Vector3(0.026f, 0.125f, 0f) };
             RamaB(c, p, 0.0135f, 0.0125f, 2, 12);
             // Five rings at fractions 0.1, 0.3, 0.5, 0.7 and 0.9 of the straight chord from p[0]
             // to p[3], not of the curve itself.
             for (int k = 0; k < 5; k++)
                 ToroTumbado(c, Vector3.Lerp(p[0], p[3], (k + 0.5f) / 5f), 0.0145f, 0.0017f, 1, 14, 4);
-            RamaB(c, new[] { new Vector3(0.026f, YRZ - 0.003f, 0f), new Vector3(0.036f, 0.140f, 0f),
+            RamaB(c, new[] { new Vector3(0.026f, 0.122f, 0f), new Vector3(0.036f, 0.140f, 0f),
                 new Vector3(0.050f, 0.148f, 0f), new Vector3(0.064f, 0.145f, 0f) }, 0.016f, 0.009f, 1, 10);
             Elipsoide(c, new Vector3(0.066f, 0.144f, 0f), new Vector3(0.011f, 0.011f, 0.011f), 1, 10, 6); // pomo globular
             // The two rubies mirror each other at z = ±0.012 and use index 3, unlike the other

@@ -36,7 +36,7 @@ namespace AdornosMod
             {
                 float alto = 0.97f * i / 11f;
                 var anillo = new List<Vector3>();
-                for (int j = 0; j < lados; j++) anillo.Add(KCupula(6.2831855f * j / lados, alto, 0f));
+                for (int j = 0; j < lados; j++) anillo.Add(KCupula(2f * Mathf.PI * j / lados, alto, 0f));
                 anillos.Add(anillo);
             }
             Loft(k, anillos, 0, false, true);
@@ -51,7 +51,7 @@ namespace AdornosMod
             // 48 rivets in all.
             for (int j = 0; j < 32; j += 2)
                 foreach (float alto in new float[] { 0.25f, 0.5f, 0.72f })
-                    Elipsoide(k, KCupula(6.2831855f * j / 32f, alto, 0.002f), new Vector3(0.003f, 0.003f, 0.003f), 1, 6, 4);
+                    Elipsoide(k, KCupula(2f * Mathf.PI * j / 32f, alto, 0.002f), new Vector3(0.003f, 0.003f, 0.003f), 1, 6, 4);
             ToroTumbado(k, new Vector3(0f, 0.13495f, 0f), 0.016f, 0.004f, 1, 16, 6);
             ToroTumbado(k, new Vector3(0f, 0.004f, 0f), KR, 0.004f, 1, 48, 5);
             Placa2(k, (u, v) =>
@@ -72,9 +72,9 @@ namespace AdornosMod
                 float r0 = 0.11845f + fila * 0.013f, r1 = r0 + 0.018f;
                 Func<float, float, Vector3> lam = (u, v) =>
                 {
-                    // The angle runs from 0.95 to 0.95 + 4.3831854 ≈ 5.333 = 2π − 0.95, so the
+                    // The angle runs from 0.95 to 2π − 0.95 ≈ 5.333, so the
                     // guard wraps around the back and leaves a 1.9 rad gap centred on the face.
-                    float ang = 0.95f + 4.3831854f * u;
+                    float ang = 0.95f + (2f * Mathf.PI - 1.9f) * u;
                     float r = r0 + (r1 - r0) * v;
                     return new Vector3(r * Mathf.Sin(ang), y0 + (y1 - y0) * v, r * Mathf.Cos(ang) * KFZ);
                 };
@@ -87,7 +87,7 @@ namespace AdornosMod
                     float pos = (j + 0.5f) / 26f;
                     Placa2(k, (s, v) =>
                     {
-                        var q = lam(pos - 0.006f + 0.012f * s, v * MesaAncho + 0.08f);
+                        var q = lam(pos - 0.006f + 0.012f * s, v * 0.85f + 0.08f);
                         return q + Plano(q).normalized * 0.002f;
                     }, 1, 2, 2, Plano);
                 }
@@ -151,16 +151,16 @@ namespace AdornosMod
                 // each side through lado.
                 for (int j = 0; j < 5; j++)
                     for (int q = 0; q < 4; q++)
-                        Quad2(k, MP(j, q, lado), MP(j, q + 1, lado), MP(j + 1, q + 1, lado), MP(j + 1, q, lado), 4, new Vector3(lado * MXS[q] * YH, 0f, 1f));
+                        Quad2(k, MP(j, q, lado), MP(j, q + 1, lado), MP(j + 1, q + 1, lado), MP(j + 1, q, lado), 4, new Vector3(lado * MXS[q] * 0.3f, 0f, 1f));
                 var nariz0 = MD + new Vector3(0f, -0.004f, 0.08f);
                 var nariz1 = MD + new Vector3(0f, -0.05f, 0.098f);
                 var aleta = MD + new Vector3(lado * 0.026f, -0.052f, 0.08f);
                 var mejilla = MD + new Vector3(lado * 0.012f, -0.012f, 0.076f);
                 var punta = MD + new Vector3(0f, -0.058f, 0.085f);
-                Quad2(k, nariz0, nariz1, aleta, mejilla, 4, new Vector3((float)lado, YH, 1f));
+                Quad2(k, nariz0, nariz1, aleta, mejilla, 4, new Vector3(lado, 0.3f, 1f));
                 // punta is passed twice, so this quad is really a triangle that closes the
                 // underside of the nose.
-                Quad2(k, nariz1, punta, punta, aleta, 4, new Vector3(0f, -1f, YH));
+                Quad2(k, nariz1, punta, punta, aleta, 4, new Vector3(0f, -1f, 0.3f));
                 Elipsoide(k, MD + new Vector3(lado * 0.011f, -0.055f, 0.088f), new Vector3(0.005f, 0.0025f, 0.003f), 3, 6, 3);
                 RamaB(k, new Vector3[] { MD + new Vector3(lado * 0.02f, -0.022f, 0.076f), MD + new Vector3(lado * 0.045f, -0.034f, 0.062f), MD + new Vector3(lado * 0.066f, -0.03f, 0.036f), MD + new Vector3(lado * 0.08f, -0.01f, 0.006f) }, 0.005f, 0.003f, 4, 3);
                 var ceja = MP(1, 4, lado) + new Vector3(0f, -0.008f, 0f);
@@ -232,13 +232,13 @@ namespace AdornosMod
                     float r = r0 + (r1 - r0) * v;
                     return new Vector3(r * Mathf.Sin(ang), y0 + (y1 - y0) * v, -0.015f + r * Mathf.Cos(ang) * 1.15f);
                 };
-                Placa2(k, lam, maxEscudos, 2, 0, Plano);
+                Placa2(k, lam, 20, 2, 0, Plano);
                 for (int j = 0; j < 10; j++)
                 {
                     float pos = (j + 0.5f) / 10f;
                     Placa2(k, (s, v) =>
                     {
-                        var q = lam(pos - 0.012f + 0.024f * s, v * MesaAncho + 0.08f);
+                        var q = lam(pos - 0.012f + 0.024f * s, v * 0.85f + 0.08f);
                         return q + Plano(q).normalized * 0.002f;
                     }, 1, 2, 2, Plano);
                 }
@@ -246,7 +246,7 @@ namespace AdornosMod
                 {
                     var q = lam(u, 0.95f + 0.05f * v);
                     return q + Plano(q).normalized * 0.0025f;
-                }, maxEscudos, 1, 1, Plano);
+                }, 20, 1, 1, Plano);
             }
 
             for (int j = 0; j < k.v.Count; j++) k.v[j] += new Vector3(0f, KSubir, 0f);
@@ -278,13 +278,13 @@ namespace AdornosMod
                 var idx = new int[n, p];
                 for (int s = 0; s < n; s++)
                 {
-                    float t = 6.2831855f * s / n;
+                    float t = 2f * Mathf.PI * s / n;
                     var radial = dir * Mathf.Cos(t) + lat * Mathf.Sin(t);
                     // The link's centre line is an ellipse with radius 0.00585 along the chain and
                     // 0.0036 across it. Around it runs a 4-sided tube of radius 0.0011.
                     var pos = centro + dir * Mathf.Cos(t) * 0.0045f * 1.3f + lat * Mathf.Sin(t) * 0.0045f * 0.8f;
                     for (int w = 0; w < p; w++)
-                        idx[s, w] = k.Punto(pos + (Mathf.Cos(6.2831855f * w / p) * radial + Mathf.Sin(6.2831855f * w / p) * perp) * 0.0011f, Vector2.zero);
+                        idx[s, w] = k.Punto(pos + (Mathf.Cos(2f * Mathf.PI * w / p) * radial + Mathf.Sin(2f * Mathf.PI * w / p) * perp) * 0.0011f, Vector2.zero);
                 }
                 for (int x = 0; x < n; x++)
                 {
@@ -317,8 +317,8 @@ namespace AdornosMod
         /// </summary>
         static Vector3 IncensarioConCadenas(Constructor k, Vector3 bx)
         {
-            TornoEn(k, bx, new float[,] { { 0f, 0f }, { 0.018f, 0f }, { 0.02f, 0.006f }, { 0.012f, 0.012f }, { 0.03f, 0.02f }, { 0.05f, 0.035f }, { 0.056f, 0.05f }, { 0.054f, 0.06f }, { 0.058f, 0.064f }, { 0.058f, 0.068f } }, 0, maxEscudos, true, true);
-            TornoEn(k, bx, new float[,] { { 0.056f, 0.068f }, { 0.054f, 0.08f }, { 0.046f, 0.095f }, { 0.032f, 0.107f }, { 0.016f, 0.114f }, { 0f, 0.116f } }, 0, maxEscudos, false, true);
+            TornoEn(k, bx, new float[,] { { 0f, 0f }, { 0.018f, 0f }, { 0.02f, 0.006f }, { 0.012f, 0.012f }, { 0.03f, 0.02f }, { 0.05f, 0.035f }, { 0.056f, 0.05f }, { 0.054f, 0.06f }, { 0.058f, 0.064f }, { 0.058f, 0.068f } }, 0, 20, true, true);
+            TornoEn(k, bx, new float[,] { { 0.056f, 0.068f }, { 0.054f, 0.08f }, { 0.046f, 0.095f }, { 0.032f, 0.107f }, { 0.016f, 0.114f }, { 0f, 0.116f } }, 0, 20, false, true);
             // Each row holds a height, a radius, a box count and a box size: 12 boxes at height
             // 0.081, then 10 at 0.097. The 0.5 × c term shifts the second ring by half a step.
             float[,] adornos = { { 0.081f, 0.0545f, 12f, 0.009f }, { 0.097f, 0.044f, 10f, 0.007f } };
@@ -326,12 +326,12 @@ namespace AdornosMod
             {
                 for (int d = 0; d < (int)adornos[c, 2]; d++)
                 {
-                    float ang = 6.2831855f * (d + 0.5f * c) / adornos[c, 2];
+                    float ang = 2f * Mathf.PI * (d + 0.5f * c) / adornos[c, 2];
                     float tam = adornos[c, 3];
                     Caja(k, bx + new Vector3(adornos[c, 1] * Mathf.Cos(ang), adornos[c, 0], adornos[c, 1] * Mathf.Sin(ang)), new Vector3(tam, tam * 1.2f, tam), 1);
                 }
             }
-            TornoEn(k, bx, new float[,] { { 0f, 0.114f }, { 0.008f, KR }, { 0.006f, 0.124f }, { 0.009f, 0.13f }, { 0f, 0.136f } }, 0, 10, true, true);
+            TornoEn(k, bx, new float[,] { { 0f, 0.114f }, { 0.008f, 0.115f }, { 0.006f, 0.124f }, { 0.009f, 0.13f }, { 0f, 0.136f } }, 0, 10, true, true);
             ToroTumbado(k, bx + new Vector3(0f, 0.064f, 0f), 0.058f, 0.003f, 0, 24, 5);
             var gancho = bx + new Vector3(0f, 0.33f, 0f);
             for (int h = 0; h < 3; h++)
@@ -339,7 +339,7 @@ namespace AdornosMod
                 // The three chain rings are 120° apart and turned by 0.5 rad, at radius 0.06 on
                 // the rim. Each chain ends 0.004 inside the hook and 0.006 below it, so the chains
                 // meet.
-                float ang = 6.2831855f * h / 3f + 0.5f;
+                float ang = 2f * Mathf.PI * h / 3f + 0.5f;
                 var anilla = bx + new Vector3(0.06f * Mathf.Cos(ang), 0.066f, 0.06f * Mathf.Sin(ang));
                 ToroTumbado(k, anilla, 0.006f, 0.0018f, 0, 10, 4);
                 Cadena(k, anilla + new Vector3(0f, 0.004f, 0f), gancho - new Vector3(0.004f * Mathf.Cos(ang), 0.006f, 0.004f * Mathf.Sin(ang)), 0);
@@ -380,8 +380,8 @@ namespace AdornosMod
                 // The upper arm runs out to sal and then curls up past its end. The lower arm
                 // braces it diagonally from lower on the plate.
                 RamaB(k, new Vector3[] { new Vector3(0f, 0.04f, 0f), new Vector3(0f, 0.045f, sal * 0.5f), new Vector3(0f, 0.04f, sal), new Vector3(0f, 0.06f, sal + 0.02f), new Vector3(0f, 0.075f, sal), new Vector3(0f, 0.062f, sal - 0.012f) }, 0.009f, 0.006f, 2, 6);
-                RamaB(k, new Vector3[] { new Vector3(0f, -0.06f, 0f), new Vector3(0f, -0.03f, sal * YH), new Vector3(0f, 0.01f, sal * 0.65f), new Vector3(0f, 0.038f, sal * MesaAncho) }, 0.007f, 0.005f, 2, 6);
-                foreach (var an in new Vector3[] { new Vector3(sal * 0.35f, 0f, 0.022f), new Vector3(sal * YARRIBA, 0.02f, 0.016f) })
+                RamaB(k, new Vector3[] { new Vector3(0f, -0.06f, 0f), new Vector3(0f, -0.03f, sal * 0.3f), new Vector3(0f, 0.01f, sal * 0.65f), new Vector3(0f, 0.038f, sal * 0.85f) }, 0.007f, 0.005f, 2, 6);
+                foreach (var an in new Vector3[] { new Vector3(sal * 0.35f, 0f, 0.022f), new Vector3(sal * 0.62f, 0.02f, 0.016f) })
                     AnillaX(k, new Vector3(0f, an.y, an.x), an.z, 0.003f, 2);
                 // The drop rod runs from the arm down to 0.004 above the burner's top point.
                 RamaB(k, new Vector3[] { new Vector3(0f, 0.04f, sal), new Vector3(0f, 0.02f, sal), new Vector3(0f, arriba.y + 0.004f, sal) }, 0.003f, 0.003f, 2, 6);

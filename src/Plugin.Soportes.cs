@@ -41,7 +41,7 @@ namespace AdornosMod
             // Closes the profile at the top: it climbs to y = 0.78 and comes back to z = 0, so the
             // only flags set to true are on the two points where z = 0.
             perfilEsp.Add(new Vector2(0.030f, 0.72f)); perfilEsp.Add(new Vector2(0.045f, 0.76f));
-            perfilEsp.Add(new Vector2(0.040f, 0.78f)); perfilEsp.Add(new Vector2(0.000f, 0.78f));
+            perfilEsp.Add(new Vector2(0.040f, EspAlto)); perfilEsp.Add(new Vector2(0.000f, EspAlto));
             arcoEsp.Add(false); arcoEsp.Add(false); arcoEsp.Add(false); arcoEsp.Add(true);
             perfilEsp = Redondear(perfilEsp, arcoEsp, 3);
             foreach (int lado in new[] { -1, 1 })
@@ -54,7 +54,7 @@ namespace AdornosMod
             Func<Vector2, float, Vector3> z = (p, t) => new Vector3(p.x, p.y, t);
             // ha is half the rack width, so the plate's x range of -0.25 to 0.25 lines up with the
             // centres of the two walls.
-            float ha = 0.250f;
+            float ha = EspAncho / 2f;
             var placa = new List<Vector2> { new Vector2(-ha, 0.6975f), new Vector2(ha, 0.6975f), new Vector2(ha, 0.74250f), new Vector2(-ha, 0.74250f) };
             placa = Redondear(placa, new List<bool> { false, false, false, false }, 3);
             // Through the lambda z, each 2D point becomes (x, y, t), so the plate is extruded
@@ -65,7 +65,7 @@ namespace AdornosMod
             for (int i = 0; i <= 40; i++)
             {
                 // x goes from -0.25 to 0.25 in 40 equal steps.
-                float t = (float)i / 40f; float x = -ha + 0.5f * t;
+                float t = i / 40f; float x = -ha + EspAncho * t;
                 // The wave is 0.03 + 0.012·cos(4πt) + 0.008·cos(2πt): t=0 gives 0.05, t=0.25 gives
                 // 0.018, t=0.5 gives 0.034, and t=1 gives 0.05 again.
                 runa.Add(new Vector2(x, 0.0300f + 0.012f * Mathf.Cos(t * 4.0f * Mathf.PI) + 0.008f * Mathf.Cos(t * 2.0f * Mathf.PI)));
@@ -150,8 +150,8 @@ namespace AdornosMod
         private static Vector3 YBase(float ang, float y)
         {
             // Below YOJOS the section is full size; above it the scale falls linearly and reaches
-            // 0.62 at YOJOS + KHB.
-            float esc = y <= YOJOS ? 1f : 1f - 0.38f * (y - YOJOS) / KHB;
+            // 0.62 at YH.
+            float esc = y <= YOJOS ? 1f : 1f - 0.38f * (y - YOJOS) / (YH - YOJOS);
             float cos = Mathf.Cos(ang);
             float sin = Mathf.Sin(ang);
             float x = YRX * esc * sin;
@@ -267,10 +267,10 @@ namespace AdornosMod
             // 56 points per ring; the bottom fan below relies on this count.
             int lados = 56;
             var alturas = new List<float>();
-            // Six heights from 0 to YOJOS in fifths, then six more up to YOJOS + KHB, for 12 rings
+            // Six heights from 0 to YOJOS in fifths, then six more up to YH, for 12 rings
             // in all.
             for (int i = 0; i < 6; i++) alturas.Add(YOJOS * i / 5f);
-            for (int i = 1; i < 7; i++) alturas.Add(YOJOS + KHB * i / 6f);
+            for (int i = 1; i < 7; i++) alturas.Add(YOJOS + (YH - YOJOS) * i / 6f);
             var anillos = new List<List<Vector3>>();
             foreach (float y in alturas)
             {
