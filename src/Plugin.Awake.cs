@@ -167,7 +167,7 @@ namespace AdornosMod
                 // The value is clamped to 0.5 to 4, so 10 becomes 4 and 0.2 becomes 0.5. It is
                 // stored before HacerIncensario is called as an argument on the next statement, so
                 // the builder always sees the clamped scale.
-                escalaIncensario = Mathf.Clamp(this.B("Incensario", "Tamano", 1.6f,
+                escalaIncensario = Mathf.Clamp(B("Incensario", "Tamano", 1.6f,
                     "Incense burner scale (1 = 14 cm tall, real size; 1.6 = game scale). Needs a game restart").Value, 0.5f, 4f);
                 CrearObjeto("Incensario", "incense burner", indiceIncensario, HacerIncensario(),
                     new[] {"Color bronce", "Color huecos", "Color patina"},
@@ -178,17 +178,17 @@ namespace AdornosMod
                 incensario = adornos.Find(z => z.nombre == "Incensario");
                 if (incensario != null && incensario.prefab != null)
                 {
-                    var gm = this.B("Incensario", "Brillo metal", 0.35f,
+                    var gm = B("Incensario", "Brillo metal", 0.35f,
                         "How shiny the bronze is (0 = matte, 0.6 = very polished). Needs a game restart");
                     // Clamp01 keeps the gloss from the option between 0 and 1, for example 1.5
                     // becomes 1, while the first value is fixed at 0.75.
                     Metalizar(incensario.prefab.GetComponent<MeshRenderer>().sharedMaterials[0], 0.75f, Mathf.Clamp01(gm.Value));
                 }
-                teclaIncienso = this.B("Incensario", "Tecla encender", KeyCode.R,
+                teclaIncienso = B("Incensario", "Tecla encender", KeyCode.R,
                     "Looking at an incense burner, lights it or puts it out (right click also works)");
                 // The number of minutes is read once into the static IncensoItem.minutos, so a
                 // change made in the config during play is not picked up here.
-                IncensoItem.minutos = this.B("Incensario", "Minutos encendido", 10f,
+                IncensoItem.minutos = B("Incensario", "Minutos encendido", 10f,
                     "How long it burns before going out by itself (0 = never)").Value;
             }
             catch (Exception ex) { Logger.LogError("INCENSARIO: " + ex); }
@@ -508,9 +508,9 @@ namespace AdornosMod
                 }
                 // Both keys are read once as values into static fields, so a change made in the
                 // config during play is not picked up here.
-                SoporteLamparaItem.teclaSubir = this.B("Poste farol", "Tecla subir", KeyCode.PageUp,
+                SoporteLamparaItem.teclaSubir = B("Poste farol", "Tecla subir", KeyCode.PageUp,
                     "Holding a lantern post, raises it 10 cm (each post keeps its own height)").Value;
-                SoporteLamparaItem.teclaBajar = this.B("Poste farol", "Tecla bajar", KeyCode.PageDown,
+                SoporteLamparaItem.teclaBajar = B("Poste farol", "Tecla bajar", KeyCode.PageDown,
                     "Holding a lantern post, lowers it 10 cm").Value;
             }
             catch (Exception ex) { Logger.LogError("POSTES FAROL: " + ex); }
@@ -522,9 +522,9 @@ namespace AdornosMod
             // below is not included.
             Logger.LogInfo("Sailor's Keepsakes loaded with " + adornos.Count + " items");
             //Optional extra item: a hook from the game itself.
-            ConfigEntry<bool> venderGancho = this.B("Gancho", "Vender gancho", false,
+            ConfigEntry<bool> venderGancho = B("Gancho", "Vender gancho", false,
                 "Also sell a game hook in the tavern, to hang the items (HooksHangMore). Needs a game restart");
-            nombreGancho = this.B("Gancho", "Nombre del gancho", "hook",
+            nombreGancho = B("Gancho", "Nombre del gancho", "hook",
                 "Only if the game lamp hook is not found: part of the name of the item to sell. Needs a game restart");
             if (venderGancho.Value)
             {
@@ -533,9 +533,9 @@ namespace AdornosMod
                 Adorno gancho = new Adorno();
                 gancho.nombre = "Gancho";
                 gancho.delJuego = true;
-                gancho.tiendaPos = this.B("Gancho", "Tienda sitio", new Vector3(-412.89f, 3.29f, 286.1f),
+                gancho.tiendaPos = B("Gancho", "Tienda sitio", new Vector3(-412.89f, 3.29f, 286.1f),
                     "Where it is sold in the tavern (relative to the island)");
-                gancho.tiendaGiro = this.B("Gancho", "Tienda giro", Vector3.zero,
+                gancho.tiendaGiro = B("Gancho", "Tienda giro", Vector3.zero,
                     "Rotation in the shop, in degrees");
                 adornos.Add(gancho);
             }
@@ -550,24 +550,24 @@ namespace AdornosMod
                 // NombreMesa(m) gives each table its own config section, so the island, position
                 // and rotation of table 0 and table 1 never share keys.
                 string nIsla = NombreMesa(m);
-                mesaIsla[m] = this.B(nIsla, "Tienda isla", mesaIslas[m],
+                mesaIsla[m] = B(nIsla, "Tienda isla", mesaIslas[m],
                     "Island of this display table (empty = no table). Placed with the place key choosing '" + nIsla + "'");
-                mesaSitio[m] = this.B(nIsla, "Tienda sitio", mesaSitiosDefecto[m],
+                mesaSitio[m] = B(nIsla, "Tienda sitio", mesaSitiosDefecto[m],
                     "Where this display table stands (relative to the island)");
-                mesaGiro[m] = this.B(nIsla, "Tienda giro", mesaGirosDefecto[m],
+                mesaGiro[m] = B(nIsla, "Tienda giro", mesaGirosDefecto[m],
                     "Rotation of this display table, in degrees");
             }
             // aColocar defaults to "Escudos", and teclaColocar defaults to F11.
-            aColocar = this.B("General", "Adorno a colocar con F10", "Escudos",
+            aColocar = B("General", "Adorno a colocar con F10", "Escudos",
                 "Only for the author (debug build): which item the place key moves");
-            teclaColocar = this.B("General", "Tecla colocar", KeyCode.F11,
+            teclaColocar = B("General", "Tecla colocar", KeyCode.F11,
                 "Only for the author (debug build): look at a spot and press it to move the chosen shop there");
-            rumoresActivos = this.B("Rumores", "Activos", true,
+            rumoresActivos = B("Rumores", "Activos", true,
                 "Tavern sailors (when you buy them a drink) sometimes tell clues about the Mjolnir");
             // The rumor texts are one string whose entries are separated by |.
-            rumores = this.B("Rumores", "Textos", "The sirens still sing of a hammer lost long ago. Listen where their song is sung.",
+            rumores = B("Rumores", "Textos", "The sirens still sing of a hammer lost long ago. Listen where their song is sung.",
                 "Rumors, separated by |. They are mixed with the game special rumors");
-            probRumor = this.B("Rumores", "Probabilidad (%)", 15f,
+            probRumor = B("Rumores", "Probabilidad (%)", 15f,
                 "Out of 100 drinks given to a sailor, how many (roughly) end in our clue");
             //Names to choose from in the generator dropdown, in English.
             List<string> opciones = new List<string>();
@@ -593,14 +593,14 @@ namespace AdornosMod
             {
             // These three options are only bound when teclasPruebas is true. Otherwise the generar
             // fields keep whatever values they already hold.
-            generarActivo = this.B("Generar objeto", "Activo", true,
+            generarActivo = B("Generar objeto", "Activo", true,
                 "Lets you spawn the mod items with the key (free, in front of you)");
             // The dropdown is limited to the names just collected, and the first of them is the
             // default.
-            generarCual = this.B("Generar objeto", "Objeto", opciones[0],
+            generarCual = B("Generar objeto", "Objeto", opciones[0],
                 new ConfigDescription("The item that appears when you press the key",
                 new AcceptableValueList<string>(opciones.ToArray())));
-            generarTecla = this.B("Generar objeto", "Tecla", KeyCode.F7,
+            generarTecla = B("Generar objeto", "Tecla", KeyCode.F7,
                 "Key to spawn the chosen item in front of you");
             }
             // OcultarAvanzado is called only after every option above has been bound.

@@ -297,7 +297,7 @@ namespace AdornosMod
                 "Sell the round shields (folder Shields/Round). Needs a game restart");
             ConfigEntry<float> redondosAncho = B(a, "Diametro", 1f,
                 "Shield diameter in meters (a real viking one: about 0.85). Needs a game restart");
-            Plugin.TipoEscudo redondos = new Plugin.TipoEscudo();
+            TipoEscudo redondos = new TipoEscudo();
             redondos.nombre = "Escudos";
             redondos.forma = "redondo";
             Plugin.Adorno comunR = new Plugin.Adorno();
@@ -402,7 +402,7 @@ namespace AdornosMod
                     "Shield height in meters (top to tip). Needs a game restart");
 
                 // El tipo recoge lo que no depende de cada escudo; cada escudo, lo suyo.
-                Plugin.TipoEscudo t = new Plugin.TipoEscudo();
+                TipoEscudo t = new TipoEscudo();
                 t.nombre = etiquetaTipo[z];
                 // Both kite variants share the cometa outline and the kite design names, which is
                 // what lets the plain kite reuse the Kite images.
@@ -463,7 +463,7 @@ namespace AdornosMod
 
         // Una forma con sus imágenes: un adorno por cada imagen conocida de la carpeta. Lee los
         // valores comunes de comun.
-        private void CargarFormaEscudo(Plugin.TipoEscudo t,string carpeta, int indiceBase, string prefijo,
+        private void CargarFormaEscudo(TipoEscudo t,string carpeta, int indiceBase, string prefijo,
             Mesh malla, Plugin.Adorno comun)
         {
             // Without the folder, no Adorno is made for the shape and only an info line is logged.

@@ -139,7 +139,7 @@ namespace AdornosMod
                     float ancho = 0.013f * (1f - 0.75f * t);
                     float grosor = 0.0025f;
                     var fw = Vector3.forward;
-                    var lat = Vector3.right * (float)lado;
+                    var lat = Vector3.right * lado;
                     secciones.Add(new List<Vector3> { c + fw * grosor + lat * ancho, c + fw * grosor - lat * ancho, c - fw * grosor - lat * ancho, c - fw * grosor + lat * ancho });
                 }
                 Loft(k, secciones, 1, true, true);

@@ -43,7 +43,7 @@ namespace AdornosMod
             {
                 // HooksHangMore, si está instalado, expone un método estático para registrar un objeto
                 // nuevo con su posición de colgado (no hace falta el DLL para compilar: va por reflexión)
-                System.Type hhm = null;
+                Type hhm = null;
                 // Checks every loaded assembly and stops at the first one that defines the type.
                 // If none does, it logs once and returns.
                 foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
@@ -272,13 +272,13 @@ namespace AdornosMod
         /// </summary>
         private void CambiarOffsetRegistrado(string nombre, Vector3 pos, Vector3 giro)
         {
-            System.Type tipo = tipoColgable.Assembly.GetType("HooksHangMore.HHM_Plugin");
-            System.Type tipoOff = tipoColgable.Assembly.GetType("HooksHangMore.Offsets");
+            Type tipo = tipoColgable.Assembly.GetType("HooksHangMore.HHM_Plugin");
+            Type tipoOff = tipoColgable.Assembly.GetType("HooksHangMore.Offsets");
             if (tipo == null || tipoOff == null) return;
             PropertyInfo pOff = tipo.GetProperty("GetAttachedOffsets",
                 BindingFlags.Public | BindingFlags.Static);
-            System.Collections.IDictionary dict = pOff == null ? null : pOff.GetValue(null, null) as System.Collections.IDictionary;
-            ConstructorInfo ctor = tipoOff.GetConstructor(new System.Type[] {
+            IDictionary dict = pOff == null ? null : pOff.GetValue(null, null) as IDictionary;
+            ConstructorInfo ctor = tipoOff.GetConstructor(new Type[] {
                 typeof(Vector3), typeof(Vector3), typeof(bool), typeof(bool), typeof(bool) });
             if (dict == null || ctor == null) return;
             dict[nombre] = ctor.Invoke(new object[] { pos, giro, true, true, false });

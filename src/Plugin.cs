@@ -174,7 +174,7 @@ namespace AdornosMod
         /// </summary>
         void OcultarAvanzado()
         {
-            var campo = typeof(ConfigEntryBase).GetField("<Description>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var campo = typeof(ConfigEntryBase).GetField("<Description>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             if (campo == null) { Logger.LogWarning("F1: no puedo ordenar las opciones"); return; }
             // Iterates over a copy of the keys so the loop never runs over the live collection.
             foreach (var def in new List<ConfigDefinition>(Config.Keys))
@@ -183,7 +183,7 @@ namespace AdornosMod
                 var entrada = Config[def];
                 var d = entrada.Description ?? ConfigDescription.Empty;
                 // Existing tags are kept and one more attribute is appended.
-                var tags = new List<object>(((object[])d.Tags ?? new object[0]));
+                var tags = new List<object>(d.Tags ?? new object[0]);
                 // Matches the translated keys because entries are stored under English names.
                 bool oculta = def.Key == "Item to place (dev)" || def.Key == "Place key" ||
                               def.Key == "Treasure key" || def.Key == "Treasure key places" ||
