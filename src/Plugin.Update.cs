@@ -531,25 +531,25 @@ namespace AdornosMod
         {
             string s = "Gincana";
             // Every entry here lives in the "Gincana" config section.
-            gincanaActiva = B<bool>(s, "Activa", true, "Five runestones around the world: each one appears when you activate the previous one and its text leads to the next. The fifth reveals the Mjolnir");
-            verTodas = B<bool>(s, "Ver todas (pruebas)", false, "For testing: all stones and the Mjolnir appear without doing the trail");
-            colocaConF9 = B<string>(s, "Coloca con la tecla del tesoro", "Piedra 1", new ConfigDescription("Only for the author (debug build): what the treasure key hides", new AcceptableValueList<string>("Mjolnir", "Piedra 1", "Piedra 2", "Piedra 3", "Piedra 4", "Piedra 5")));
-            tamPiedra = B<float>(s, "Altura de las piedras", 2.8f, "Runestone height, in game meters (2.8 = about your height). Between 0.5 and 10");
-            altoAcertijo = B<float>(s, "Altura del acertijo", 0.1f, "How high the riddle text sits above the stone, in game meters (0 = right on top; negative = lower). Updates at once");
-            teclaActivar = B<KeyCode>(s, "Tecla activar (reserva)", KeyCode.None, "Stones are activated like any game item (highlight and click). This is only a spare extra key; None = no key");
+            gincanaActiva = B(s, "Activa", true, "Five runestones around the world: each one appears when you activate the previous one and its text leads to the next. The fifth reveals the Mjolnir");
+            verTodas = B(s, "Ver todas (pruebas)", false, "For testing: all stones and the Mjolnir appear without doing the trail");
+            colocaConF9 = B(s, "Coloca con la tecla del tesoro", "Piedra 1", new ConfigDescription("Only for the author (debug build): what the treasure key hides", new AcceptableValueList<string>("Mjolnir", "Piedra 1", "Piedra 2", "Piedra 3", "Piedra 4", "Piedra 5")));
+            tamPiedra = B(s, "Altura de las piedras", 2.8f, "Runestone height, in game meters (2.8 = about your height). Between 0.5 and 10");
+            altoAcertijo = B(s, "Altura del acertijo", 0.1f, "How high the riddle text sits above the stone, in game meters (0 = right on top; negative = lower). Updates at once");
+            teclaActivar = B(s, "Tecla activar (reserva)", KeyCode.None, "Stones are activated like any game item (highlight and click). This is only a spare extra key; None = no key");
             // The edge colour is read once, here, so a change needs a restart.
-            Color piedraColor = B<Color>(s, "Color piedra", new Color(0.40f, 0.40f, 0.42f), "Color of the stone edges. Needs a game restart").Value;
+            Color piedraColor = B(s, "Color piedra", new Color(0.40f, 0.40f, 0.42f), "Color of the stone edges. Needs a game restart").Value;
             matPiedraCanto = HacerMaterial(piedraColor);
             // The default arrays are read at index n-1. mallasPiedra and matsPiedra are indexed by
             // n itself, from 1 to 5.
             for (int n = 1; n <= 5; n++)
             {
                 Piedra p = new Piedra(); p.n = n;
-                p.raiz = B<string>(s, "Piedra " + n + " isla", islasSerie[n - 1], "Island where it is");
-                p.sitio = B<Vector3>(s, "Piedra " + n + " sitio", sitiosSerie[n - 1], "Position relative to the island");
-                p.giro = B<Vector3>(s, "Piedra " + n + " giro", new Vector3(0f, girosSerie[n - 1], 0f), "Stone rotation, in degrees (y = where it faces). Updates at once");
-                p.encontrado = B<string>(s, "Piedra " + n + " encontrada en partidas", "", "Saves (slot number) where you already activated it. Delete a number to repeat the trail from here");
-                p.texto = B<string>(s, "Piedra " + n + " texto", acertijosSerie[n - 1], "What stone " + n + " says when activated (the riddle that leads to the next one)");
+                p.raiz = B(s, "Piedra " + n + " isla", islasSerie[n - 1], "Island where it is");
+                p.sitio = B(s, "Piedra " + n + " sitio", sitiosSerie[n - 1], "Position relative to the island");
+                p.giro = B(s, "Piedra " + n + " giro", new Vector3(0f, girosSerie[n - 1], 0f), "Stone rotation, in degrees (y = where it faces). Updates at once");
+                p.encontrado = B(s, "Piedra " + n + " encontrada en partidas", "", "Saves (slot number) where you already activated it. Delete a number to repeat the trail from here");
+                p.texto = B(s, "Piedra " + n + " texto", acertijosSerie[n - 1], "What stone " + n + " says when activated (the riddle that leads to the next one)");
                 mallasPiedra[n] = HacerMallaPiedra(n);
                 Texture2D tex = null;
                 // A stone texture is optional. If it is missing or fails to load, the material
