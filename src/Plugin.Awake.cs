@@ -545,7 +545,7 @@ namespace AdornosMod
             // from 0 to 1 and the two island names above.
             Vector3[] mesaSitiosDefecto = {new Vector3(-163.32f, 2.24f, 40.44f), new Vector3(1463.7f, 5f, -394.45f)};
             Vector3[] mesaGirosDefecto = {Vector3.zero, new Vector3(0f, 55f, 0f)};
-            for (int m = 0; m < 2; m++)
+            for (int m = 0; m < NumMesas; m++)
             {
                 // NombreMesa(m) gives each table its own config section, so the island, position
                 // and rotation of table 0 and table 1 never share keys.

@@ -624,7 +624,7 @@ namespace AdornosMod
             }
             // Table islands are added only if set and not already in the list, so each island
             // appears once.
-            for (int j = 0; j < 2; j++)
+            for (int j = 0; j < NumMesas; j++)
                 if (mesaIsla[j] != null && mesaIsla[j].Value != ""
                     && !islas.Contains(mesaIsla[j].Value))
                     islas.Add(mesaIsla[j].Value);
@@ -646,7 +646,7 @@ namespace AdornosMod
                 if (raiz == null) yield return new WaitForSeconds(1f);
             }
             if (raiz == null) { Logger.LogError("TIENDA: no encuentro " + raizNombre); yield break; }
-            for (int k = 0; k < 2; k++)
+            for (int k = 0; k < NumMesas; k++)
                 if (mesaIsla[k].Value == raizNombre
                     && (mesaObj[k] == null || mesaObj[k].transform.parent != raiz.transform))
                     PonerMesa(k, raiz.transform);
@@ -687,10 +687,10 @@ namespace AdornosMod
         /// <summary>
         /// The table arrays are indexed 0 and 1, one entry per table, and are read in parallel.
         /// </summary>
-        private readonly ConfigEntry<string>[] mesaIsla = new ConfigEntry<string>[2];
-        private readonly ConfigEntry<Vector3>[] mesaSitio = new ConfigEntry<Vector3>[2];
-        private readonly ConfigEntry<Vector3>[] mesaGiro = new ConfigEntry<Vector3>[2];
-        private readonly GameObject[] mesaObj = new GameObject[2];
+        private readonly ConfigEntry<string>[] mesaIsla = new ConfigEntry<string>[NumMesas];
+        private readonly ConfigEntry<Vector3>[] mesaSitio = new ConfigEntry<Vector3>[NumMesas];
+        private readonly ConfigEntry<Vector3>[] mesaGiro = new ConfigEntry<Vector3>[NumMesas];
+        private readonly GameObject[] mesaObj = new GameObject[NumMesas];
         private readonly List<Escondido> escondidos = new List<Escondido>();
         private readonly List<TipoEscudo> tiposEscudo = new List<TipoEscudo>();
         private Dictionary<string, float> pesoAntes = new Dictionary<string, float>();

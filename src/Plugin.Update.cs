@@ -113,7 +113,7 @@ namespace AdornosMod
             // cycle, including the tables and the shops.
             relojTienda = 0.5f;
             // las mesas vuelven a su parcela, en su sitio y orientadas
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NumMesas; i++)
             {
                 // Tables are forced back to their local position and rotation on every tick, so
                 // anything that moves them is undone within half a second.
@@ -384,7 +384,7 @@ namespace AdornosMod
             string tipoAColocar = aColocar.Value.Trim();
             // si se ha pedido colocar una mesa, mirar donde se quiere; las dos mesas
             // comparten esta tecla ("mesa" o "mesa 2")
-            for (int mi = 0; mi < 2; mi++)
+            for (int mi = 0; mi < NumMesas; mi++)
             if (string.Equals(tipoAColocar, NombreMesa(mi), StringComparison.OrdinalIgnoreCase))
             {
                 // la raíz: la caja tal cual, o escena|raíz
