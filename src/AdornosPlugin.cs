@@ -13,7 +13,7 @@ namespace AdornosMod
 {
     public partial class Plugin : BaseUnityPlugin
     {
-        private sealed partial class Recta
+        private sealed class Recta
         {
             internal Vector2 p1, p2;
 
